@@ -16,8 +16,10 @@ public class MenuTests
         Vector3 facing = w.Player.transform.forward;
         Vector3 toCamera = Flat(w.Camera.transform.position - w.Player.transform.position);
         Vector2 size = ig.m_container.sizeDelta;
+        Host.Set("Debug", "LogMenuLayout", true);
         Host.OpenMenu();
         Engine.Run(1.5f);
+        Assert.Contains("[LorveLix] Outfit menu layout\nPlayer s(600.00, 320.00) [Image sprite=woodpanel_playerinventory mat=- col=4070FFFF", Host.Log.ToString());
 
         Assert.Equal("Outfit", ig.m_containerName.text);
         Assert.Equal(5, ig.m_containerGrid.transform.childCount);

@@ -45,7 +45,10 @@ public class PresetTests
     public void Delete_needs_a_second_press_within_three_seconds()
     {
         Host.Reset();
+        Host.Set("Presets", "PanelScale", 3f);
         Host.OpenMenu();
+        Host.Set("Presets", "PanelScale", 1f);
+        Assert.Equal(new Vector3(2f, 2f, 1f), Host.Ui("VanityPreset0").localScale);
         Assert.Equal(("Empty", 0.5f, 0.4f), (Title(1).text, Title(1).alpha, Host.Buttons(1)[Wear].GetComponentInChildren<TMP_Text>().alpha));
         Assert.Equal("Home", Title(4).text);
         Assert.Equal("mapicon_icon1", Host.Ui("VanityPreset4/HomeIcon").GetComponent<Image>().sprite.name);
