@@ -48,6 +48,10 @@ public class HotkeyTests
         w.Gui.Hide();
         Assert.Equal("Real equipment", Cycle());
         Assert.Equal(Host.Hash("LeatherHelmet"), Host.Vis.m_helmetItem);
+        Host.OpenMenu();
+        Assert.Equal(Host.Hash("BronzeHelmet"), Host.Vis.m_helmetItem);
+        w.Gui.Hide();
+        Assert.Equal(Host.Hash("LeatherHelmet"), Host.Vis.m_helmetItem);
         Assert.Equal("Outfit", Cycle());
         Assert.Equal(Host.Hash("BronzeHelmet"), Host.Vis.m_helmetItem);
     }

@@ -33,7 +33,11 @@ public class MenuTests
         Assert.True(Vector3.Dot(w.Player.transform.forward, toCamera) > 0.99f);
         Vector3 target = w.Player.transform.position + Vector3.up * 0.95f;
         Assert.Equal(1.15f / Mathf.Tan(30f * Mathf.Deg2Rad), Vector3.Distance(w.Camera.transform.position, target), 2);
+        w.Player.m_hovering = w.Barber.gameObject;
+        Engine.Frame();
         Assert.False(w.Hud.m_crosshair.enabled);
+        Assert.Equal("", w.Hud.m_hoverName.text);
+        w.Player.m_hovering = null;
         Host.Hold("Forward", 0.5f);
         Assert.Equal(Vector3.zero, w.Player.transform.position);
 
@@ -109,5 +113,25 @@ public class MenuTests
         Assert.True(w.Gui.m_containerGrid.transform.GetChild(2).GetComponent<InventoryElement>().m_selected.activeSelf);
         Host.Tap("JoyTabLeft");
         Assert.Equal("VanityPreset4", EventSystem.current.currentSelectedGameObject.transform.parent.name);
+    }
+
+    [Fact]
+    public void Without_the_settings_model_the_toggles_are_cloned_from_the_pvp_toggle()
+    {
+        World w = Host.Reset();
+        GameObject settings = Menu.instance.m_settingsPrefab;
+        Object.Destroy(w.Gui.gameObject);
+        w.Gui = new GameObject("InventoryGui", typeof(RectTransform), typeof(InventoryGui)).GetComponent<InventoryGui>();
+        Menu.instance.m_settingsPrefab = null;
+        try
+        {
+            Host.OpenMenu();
+            Transform hide = Host.Ui("VanityOutfitRow/VanityHide3");
+            Assert.Equal("Hide", hide.Find("Label").GetComponent<TMPro.TMP_Text>().text);
+            Host.Toggle("VanityOutfitRow/VanityHide3", true);
+            Assert.Equal(0, Host.Vis.m_shoulderItem);
+            Assert.NotNull(Host.Ui("VanityBeltPanel/VanityBeltPanelToggle").Find("Background"));
+        }
+        finally { Menu.instance.m_settingsPrefab = settings; }
     }
 }

@@ -78,14 +78,16 @@ public class OutfitTests
     }
 
     [Fact]
-    public void Spawning_draws_the_stored_outfit_at_once_and_a_gone_prefab_shows_the_real_gear()
+    public void Spawning_draws_the_stored_outfit_at_once_and_a_gone_or_lit_prefab_shows_the_real_gear()
     {
         Host.Reset();
         Host.Player.m_customData["taltato.vanity.Helmet"] = "BronzeHelmet|0";
         Host.Player.m_customData["taltato.vanity.Chest"] = "RemovedChest|0";
+        Host.Player.m_customData["taltato.vanity.Legs"] = "LanternHelmet|0";
         Host.Player.OnSpawned();
         Assert.Equal(Host.Hash("BronzeHelmet"), Host.Vis.m_helmetItem);
         Assert.Equal(Host.Hash("LeatherTunic"), Host.Vis.m_chestItem);
+        Assert.Equal(Host.Hash("LeatherPants"), Host.Vis.m_legItem);
     }
 
     [Fact]

@@ -51,6 +51,9 @@ public class PresetTests
         Assert.Equal(new Vector3(2f, 2f, 1f), Host.Ui("VanityPreset0").localScale);
         Assert.Equal(("Empty", 0.5f, 0.4f), (Title(1).text, Title(1).alpha, Host.Buttons(1)[Wear].GetComponentInChildren<TMP_Text>().alpha));
         Assert.Equal("Home", Title(4).text);
+        Host.Press(Host.Buttons(3)[Wear]);
+        Host.Press(Host.Buttons(3)[Delete]);
+        Assert.Equal(("Empty", "Delete"), (Title(3).text, Host.Buttons(3)[Delete].GetComponentInChildren<TMP_Text>().text));
         Assert.Equal("mapicon_icon1", Host.Ui("VanityPreset4/HomeIcon").GetComponent<Image>().sprite.name);
         Host.Press(Host.Buttons(1)[Save]);
         TextInput.instance.OnEnter("");

@@ -548,12 +548,11 @@ public class Localization
     private Localization() => SetupLanguage("English");
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool SetupLanguage(string language)
+    public void SetupLanguage(string language)
     {
         m_language = language;
         m_words.Clear();
         foreach (KeyValuePair<string, string> w in s_gameWords) AddWord(w.Key, w.Value);
-        return true;
     }
 
     private void AddWord(string key, string value) => m_words[key] = value;
