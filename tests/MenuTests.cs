@@ -30,7 +30,7 @@ public class MenuTests
         Assert.False(ig.m_takeAllButton.gameObject.activeSelf);
         Assert.True(ig.m_container.sizeDelta.y < size.y);
         Assert.True(ig.IsContainerOpen());
-        Assert.True(Vector3.Dot(w.Player.transform.forward, toCamera) > 0.99f);
+        Assert.True((w.Player.transform.forward - toCamera).magnitude < 0.05f);
         Vector3 target = w.Player.transform.position + Vector3.up * 0.95f;
         Assert.Equal(1.15f / Mathf.Tan(30f * Mathf.Deg2Rad), Vector3.Distance(w.Camera.transform.position, target), 2);
         w.Player.m_hovering = w.Barber.gameObject;
@@ -50,7 +50,7 @@ public class MenuTests
         Assert.True(ig.m_takeAllButton.gameObject.activeSelf);
         Assert.Equal(size, ig.m_container.sizeDelta);
         Assert.Null(ig.m_containerGrid.OnMoveToLowerInventoryGrid);
-        Assert.True(Vector3.Dot(w.Player.transform.forward, facing) > 0.99f);
+        Assert.True((w.Player.transform.forward - facing).magnitude < 0.05f);
         Assert.True(w.Hud.m_crosshair.enabled);
         Assert.True(w.Player.GetComponent<PlayerController>().TakeInput());
     }

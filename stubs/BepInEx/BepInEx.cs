@@ -15,15 +15,8 @@ namespace BepInEx
     public sealed class BepInPlugin : Attribute
     {
         public string GUID { get; }
-        public string Name { get; }
-        public Version Version { get; }
 
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = new Version(Version);
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -33,7 +26,6 @@ namespace BepInEx
 
     public sealed class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 }
@@ -48,7 +40,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             if (m_entries.TryGetValue((section, key), out ConfigEntryBase e)) return (ConfigEntry<T>)e;
-            var entry = new ConfigEntry<T>(section, key, defaultValue, description);
+            var entry = new ConfigEntry<T>(defaultValue, description);
             m_entries[(section, key)] = entry;
             return entry;
         }
@@ -64,26 +56,15 @@ namespace BepInEx.Configuration
 
     public abstract class ConfigEntryBase
     {
-        public string Section { get; }
-        public string Key { get; }
         public string Description { get; }
-        public object DefaultValue { get; }
-
-        protected ConfigEntryBase(string section, string key, object defaultValue, string description)
-        {
-            Section = section;
-            Key = key;
-            DefaultValue = defaultValue;
-            Description = description;
-        }
+        protected ConfigEntryBase(string description) => Description = description;
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
         public T Value { get; set; }
 
-        internal ConfigEntry(string section, string key, T defaultValue, string description)
-            : base(section, key, defaultValue, description) => Value = defaultValue;
+        internal ConfigEntry(T defaultValue, string description) : base(description) => Value = defaultValue;
     }
 
     public struct KeyboardShortcut
@@ -118,7 +99,7 @@ namespace BepInEx.Bootstrap
                 var meta = type.GetCustomAttribute<BepInPlugin>();
                 if (meta == null || !typeof(BaseUnityPlugin).IsAssignableFrom(type) || PluginInfos.ContainsKey(meta.GUID)) continue;
                 var plugin = (BaseUnityPlugin)s_manager.AddComponent(type);
-                PluginInfos[meta.GUID] = new PluginInfo { Metadata = meta, Instance = plugin };
+                PluginInfos[meta.GUID] = new PluginInfo { Instance = plugin };
             }
         }
     }

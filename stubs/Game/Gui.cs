@@ -93,7 +93,7 @@ public class UIGroupHandler : MonoBehaviour
 /// One element per cell of an inventory, copied from the element prefab.
 public class InventoryGrid : MonoBehaviour
 {
-    public enum Modifier { Select, Split, Move }
+    public enum Modifier { Select }
 
     public GameObject m_elementPrefab;
     public float m_elementSpace = 70f;
@@ -487,7 +487,6 @@ public class Minimap : MonoBehaviour
 
     public class PinData
     {
-        public string m_name = "";
         public PinType m_type;
         public Vector3 m_pos;
     }

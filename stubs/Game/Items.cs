@@ -44,9 +44,8 @@ public class ItemDrop : MonoBehaviour
     {
         public enum ItemType
         {
-            None, Material, Consumable, OneHandedWeapon, Bow, Shield, Helmet, Chest, Ammo, Customization,
-            Legs, Hands, Trophy, TwoHandedWeapon, Torch, Misc, Shoulder, Utility, Tool, Attach_Atgeir,
-            Fish, TwoHandedWeaponLeft, AmmoNonEquipable, Trinket,
+            None, OneHandedWeapon, Bow, Shield, Helmet, Chest, Legs, TwoHandedWeapon, Torch, Shoulder,
+            Utility, Tool, Attach_Atgeir, TwoHandedWeaponLeft, Trinket,
         }
 
         public class SharedData

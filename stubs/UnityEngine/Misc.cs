@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, E, O, Escape, Return, LeftShift, LeftControl, LeftAlt, RightAlt }
+    public enum KeyCode { None, O, LeftAlt }
 
     /// Key state; the host presses and releases keys between frames.
     public static class Input
@@ -22,7 +22,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => s_downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
+    public enum LightType { Directional, Point }
 
     public sealed class Light : Behaviour
     {
@@ -42,7 +42,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public float distance;
-        public Vector3 point;
         public Collider collider;
     }
 
@@ -67,7 +66,7 @@ namespace UnityEngine
                         !Slab(origin.y, d.y, min.y, max.y, ref near, ref far) ||
                         !Slab(origin.z, d.z, min.z, max.z, ref near, ref far)) continue;
                     best = near;
-                    hitInfo = new RaycastHit { distance = near, point = origin + d * near, collider = c };
+                    hitInfo = new RaycastHit { distance = near, collider = c };
                 }
             }
             return hitInfo.collider;

@@ -15,7 +15,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent { get => m_parent; set => SetParent(value, true); }
+        public Transform parent => m_parent;
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
         public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();

@@ -52,7 +52,7 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite;
         public Type type;
         public bool preserveAspect;
@@ -61,27 +61,24 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None, Horizontal, Vertical, Automatic, Explicit }
+        public enum Mode { None, Automatic, Explicit }
         public Mode mode;
         public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
     }
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
+        public Color normalColor;
     }
 
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-    }
+    public struct SpriteState { }
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
         public bool interactable = true;
         public Navigation navigation = new Navigation { mode = Navigation.Mode.Automatic };
-        public ColorBlock colors = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, selectedColor = Color.white, disabledColor = Color.white };
+        public ColorBlock colors = new ColorBlock { normalColor = Color.white };
         public Transition transition = Transition.ColorTint;
         public SpriteState spriteState;
         public Graphic targetGraphic;
@@ -125,7 +122,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { Left, Center, Right, MidlineLeft, Midline, MidlineRight }
+    public enum TextAlignmentOptions { Left, Center, MidlineLeft }
 
     public class TMP_Text : UnityEngine.UI.Graphic
     {
