@@ -319,7 +319,8 @@ namespace TALTATO.VanityOutfit
             }
             bool belt = d.TryGetValue(PKey(id) + ".hidebelt", out var bv) && bv == "1";
             bool helm = d.TryGetValue(PKey(id) + ".ctxhelm", out var cv) && cv == "1";
-            return belt == BeltHidden && helm == ContextualHelm;
+            bool off = d.TryGetValue(PKey(id) + ".off", out var ov) && ov == "1";
+            return belt == BeltHidden && helm == ContextualHelm && off == Off;
         }
         internal static void DeletePreset(object id)
         {

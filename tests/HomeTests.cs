@@ -83,6 +83,22 @@ public class HomeTests
     }
 
     [Fact]
+    public void The_home_preset_replaces_the_real_gear_even_when_its_items_are_the_outfit_turned_off()
+    {
+        World w = Host.Reset();
+        SaveHomeLook(w);
+        Host.OpenMenu();
+        Host.Click(Host.Item("BronzeHelmet"));
+        w.Gui.Hide();
+        WalkTo(w, 40f, 2f);
+        Host.Keys(KeyCode.LeftAlt, KeyCode.O);
+        Rest(w, 2f);
+        Assert.Equal((null, Host.Hash("BronzeHelmet")), (Host.Data("off"), Host.Vis.m_helmetItem));
+        WalkTo(w, 40f, 2f);
+        Assert.Equal(("1", Host.Hash("LeatherHelmet")), (Host.Data("off"), Host.Vis.m_helmetItem));
+    }
+
+    [Fact]
     public void The_LocationIntro_home_zone_stands_in_for_the_bed_area()
     {
         World w = Host.Reset();
