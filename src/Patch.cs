@@ -123,7 +123,7 @@ internal static class OnSelectedItem_Patch {
     if (!Outfit.Active) return true;
     // A live drag object means an item is held; OnClick gets this so it can tell a drop from a
     // plain pick.
-    bool drag = (UnityEngine.Object)R.DragGo.Invoke(__instance);
+    bool drag = R.DragGo(__instance);
     return !Outfit.OnClick(__instance, grid, item, drag);
   }
 }
@@ -135,7 +135,7 @@ internal static class OnRightClickItem_Patch {
       ItemDrop.ItemData item) {
     if (!Outfit.Active) return true;
     // Same handling as left click: a right click the panel consumes never reaches vanilla.
-    bool drag = (UnityEngine.Object)R.DragGo.Invoke(__instance);
+    bool drag = R.DragGo(__instance);
     return !Outfit.OnClick(__instance, grid, item, drag);
   }
 }

@@ -79,10 +79,10 @@ namespace TALTATO.VanityOutfit
             AccessTools.FieldRefAccess<InventoryGrid, bool>("jumpToNextContainer");
         internal static readonly System.Action<Humanoid, VisEquipment, bool> SetupVisEquipment =
             AccessTools.MethodDelegate<System.Action<Humanoid, VisEquipment, bool>>(
-                AccessTools.Method(typeof(Humanoid), "SetupVisEquipment", null, null));
+                AccessTools.Method(typeof(Humanoid), "SetupVisEquipment"));
         internal static readonly System.Func<InventoryGrid, int, int, int, InventoryElement> GetElement =
             AccessTools.MethodDelegate<System.Func<InventoryGrid, int, int, int, InventoryElement>>(
-                AccessTools.Method(typeof(InventoryGrid), "GetElement", null, null));
+                AccessTools.Method(typeof(InventoryGrid), "GetElement"));
         internal static readonly System.Func<Inventory, ItemDrop.ItemData, int, int, int, bool, bool> AddItemAt =
             AccessTools.MethodDelegate<System.Func<Inventory, ItemDrop.ItemData, int, int, int, bool, bool>>(
                 AccessTools.Method(typeof(Inventory), "AddItem",
@@ -94,7 +94,7 @@ namespace TALTATO.VanityOutfit
         internal static readonly AccessTools.FieldRef<Character, Quaternion> LookYaw =
             AccessTools.FieldRefAccess<Character, Quaternion>("m_lookYaw");
         internal static readonly System.Func<Bed, long> BedOwner =
-            AccessTools.MethodDelegate<System.Func<Bed, long>>(AccessTools.Method(typeof(Bed), "GetOwner", null, null));
+            AccessTools.MethodDelegate<System.Func<Bed, long>>(AccessTools.Method(typeof(Bed), "GetOwner"));
         internal static readonly AccessTools.FieldRef<Minimap, List<Minimap.PinData>> Pins =
             AccessTools.FieldRefAccess<Minimap, List<Minimap.PinData>>("m_pins");
         internal static readonly System.Action<InventoryGui, int, bool> SetActiveGroup =

@@ -49,7 +49,7 @@ internal static class Presets {
   static Sprite s_house;
 
   // Preset key: "home" for the last slot, the index for the others.
-  internal static object Id(int n) => n == HomeIndex ? "home" :  (object)n;
+  internal static object Id(int n) => n == HomeIndex ? Home.HomeId : n;
 
   //---------------------------------------------------------------- nav wiring
 
@@ -90,7 +90,7 @@ internal static class Presets {
   // Builds all preset panels under `parent`: title row, a row of preview
   // slots, and the buttons to the right of the slots.
   internal static void Create(InventoryGui ig, Transform parent) {
-    InventoryGrid g = R.ContainerGrid.Invoke(ig);
+    InventoryGrid g = R.ContainerGrid(ig);
     float space = g.m_elementSpace;
     GameObject elem = g.m_elementPrefab;
     float elemW = ((RectTransform)elem.transform).sizeDelta.x;
@@ -329,8 +329,7 @@ internal static class Presets {
     // The move-item sound also plays when a delete is only armed, but not when Select or Delete
     // are pressed on an empty preset.
     if (ig && ig.m_moveItemEffects != null)
-      ig.m_moveItemEffects.Create(ig.transform.position, Quaternion.identity,
-        null, 1f);
+      ig.m_moveItemEffects.Create(ig.transform.position, Quaternion.identity);
   }
 
   //---------------------------------------------------------------- refresh
