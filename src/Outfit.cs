@@ -232,8 +232,8 @@ internal static class Outfit
   {
     var player = Player.m_localPlayer;
     s_inv = new Inventory("vanity_outfit",
-      player ? player.GetInventory().GetBkg() : null, 5, 1);
-    for (int i = 0; i < 5; i++)
+      player ? player.GetInventory().GetBkg() : null, Vanity.Count, 1);
+    for (int i = 0; i < Vanity.Count; i++)
     {
       // Slots with nothing registered, or whose prefab or ItemDrop is missing, stay empty.
       if (!Vanity.TryGetItem(i, out var prefab, out int variant)) continue;
@@ -443,12 +443,12 @@ internal static class Outfit
     s_root.AddComponent<LayoutElement>().ignoreLayout = true;
     s_row = new GameObject("VanityOutfitRow", typeof(RectTransform));
     s_row.transform.SetParent(s_root.transform, false);
-    s_btns = new Toggle[5];
-    s_txt = new TMP_Text[5];
+    s_btns = new Toggle[Vanity.Count];
+    s_txt = new TMP_Text[Vanity.Count];
     var src = SettingsToggle();
     // Each toggle is as wide as one grid step minus a small gap, but never narrower than 40.
     float width = Mathf.Max(40f, R.ContainerGrid(ig).m_elementSpace - 4f);
-    for (int i = 0; i < 5; i++)
+    for (int i = 0; i < Vanity.Count; i++)
     {
       int slot = i;
       var toggle = src
@@ -471,7 +471,7 @@ internal static class Outfit
     Presets.Create(ig, s_root.transform);
     var wear = Presets.WearButton(0);
     CreateBeltPanel(ig, src);
-    for (int i = 0; i < 5; i++)
+    for (int i = 0; i < Vanity.Count; i++)
     {
       // Left and right along the row; down to the belt toggle for the first two, the helm
       // toggle for the rest, or the first wear button when neither exists.
@@ -736,9 +736,9 @@ internal static class Outfit
     var grid = R.ContainerGrid(ig);
     ig.m_container.gameObject.SetActive(true);
     grid.UpdateInventory(s_inv, player, null);
-    for (int x = 0; x < 5; x++)
+    for (int x = 0; x < Vanity.Count; x++)
     {
-      var el = R.GetElement(grid, x, 0, 5);
+      var el = R.GetElement(grid, x, 0, Vanity.Count);
       // The set guarantees each cell is shifted only once even though this runs on every update.
       if (el && s_shifted.Add(el))
         ((RectTransform)el.transform).anchoredPosition += new Vector2(0f, -GridTopPad); // all five, filled or not
@@ -758,9 +758,9 @@ internal static class Outfit
       if (!s_hiddenGos.Contains(t.gameObject)) s_hiddenGos.Add(t.gameObject);
     }
     // Cells holding an item or a hidden slot get the filled colour, the rest the empty one.
-    for (int x = 0; x < 5; x++)
+    for (int x = 0; x < Vanity.Count; x++)
     {
-      var el = R.GetElement(grid, x, 0, 5);
+      var el = R.GetElement(grid, x, 0, Vanity.Count);
       if (!el) continue;
       SetColor(el.m_button && el.m_button.targetGraphic
         ? el.m_button.targetGraphic : el.GetComponent<Image>(),

@@ -186,12 +186,12 @@ internal static class Presets {
         p.Title.alignment = TextAlignmentOptions.MidlineLeft;
       }
 
-      p.Slots = new InventoryElement[5];
-      p.SlotBg = new Graphic[5];
+      p.Slots = new InventoryElement[Vanity.Count];
+      p.SlotBg = new Graphic[Vanity.Count];
       // The slots sit vertically centred in the row; slotW is already scaled, matching the
       // localScale set below.
       float slotY = -(TitleH + Pad + (h - slotW) * 0.5f);
-      for (int s = 0; s < 5; s++) {
+      for (int s = 0; s < Vanity.Count; s++) {
         GameObject go = UnityEngine.Object.Instantiate(elem, root.transform, false);
         RectTransform rt = (RectTransform)go.transform;
         rt.pivot = new Vector2(0f, 1f);
@@ -397,7 +397,7 @@ internal static class Presets {
         p.HomeIcon.enabled = p.HomeIcon.sprite != null;
         p.HomeIcon.color = new Color(1f, 1f, 1f, has ? 1f : 0.5f);
       }
-      for (int s = 0; s < 5; s++) {
+      for (int s = 0; s < Vanity.Count; s++) {
         InventoryElement e = p.Slots[s];
         if (!e) continue;
         // A hidden slot counts as occupied even without an item, so it gets the filled tint and

@@ -219,7 +219,7 @@ namespace TALTATO.VanityOutfit
         {
             List<int> filled = new List<int>();
             // Only the four numbered slots take part; named presets like home are not cycled.
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < Presets.HomeIndex; ++i)
             {
                 if (Vanity.PresetExists(i)) filled.Add(i);
             }
