@@ -188,8 +188,7 @@ namespace TALTATO.VanityOutfit
             // Hidden wins over a stored item: it returns true with hash 0, so the slot is drawn
             // empty whatever is worn.
             if (IsHidden((int)slot)) return true; // show the dummy, not whatever is worn underneath
-            string prefab;
-            if (!TryGetItem((int)slot, out prefab, out variant)) return false;
+            if (!TryGetItem((int)slot, out var prefab, out variant)) return false;
             // Example: the stored value "SomeHelmet|2" gives hash "SomeHelmet".GetStableHashCode()
             // and variant 2.
             hash = prefab.GetStableHashCode(); // what the game's own code would send
@@ -202,8 +201,7 @@ namespace TALTATO.VanityOutfit
             name = "";
             if (Suppressed) return false;
             if (IsHidden((int)slot)) return true;
-            string prefab;
-            if (!TryGetItem((int)slot, out prefab, out _)) return false;
+            if (!TryGetItem((int)slot, out var prefab, out _)) return false;
             name = prefab;
             return true;
         }
@@ -290,15 +288,15 @@ namespace TALTATO.VanityOutfit
         private static string PKey(object id) => "taltato.vanity.p" + (id?.ToString() ?? "");
         private static string PSlot(object id, int slot) => PKey(id) + "." + ((Slot)slot).ToString();
         internal static bool PresetExists(object id) => Data?.ContainsKey(PKey(id)) ?? false;
-        internal static string PresetName(object n) =>
-            Data != null && Data.TryGetValue(PKey(n) + ".name", out var v) ? v : "";
-        internal static void SetPresetName(object n, string name)
-        { var d = Data; if (d != null) d[PKey(n) + ".name"] = name.Replace("\n", " "); }
-        internal static bool TryGetPresetItem(object n, int slot, out string prefab, out int variant)
+        internal static string PresetName(object id) =>
+            Data != null && Data.TryGetValue(PKey(id) + ".name", out var v) ? v : "";
+        internal static void SetPresetName(object id, string name)
+        { var d = Data; if (d != null) d[PKey(id) + ".name"] = name.Replace("\n", " "); }
+        internal static bool TryGetPresetItem(object id, int slot, out string prefab, out int variant)
         {
             prefab = null; variant = 0;
             var d = Data;
-            if (d == null || !d.TryGetValue(PSlot(n, slot), out var v) || string.IsNullOrEmpty(v)) return false;
+            if (d == null || !d.TryGetValue(PSlot(id, slot), out var v) || string.IsNullOrEmpty(v)) return false;
             var p = v.Split('|'); prefab = p[0];
             if (p.Length > 1) int.TryParse(p[1], out variant);
             return true;
@@ -348,38 +346,37 @@ namespace TALTATO.VanityOutfit
             if (ContextualHelm) d[PKey(id) + ".ctxhelm"] = "1";
             if (withOff && Off) d[PKey(id) + ".off"] = "1";
         }
-        internal static void SavePreset(object n, string defaultName)
+        internal static void SavePreset(object id, string defaultName)
         {
             var d = Data;
             if (d == null) return;
             // Keeps a name the player gave; the default is used only for a new or unnamed preset.
-            var name = PresetExists(n) && PresetName(n).Length > 0 ? PresetName(n) : defaultName;
+            var name = PresetExists(id) && PresetName(id).Length > 0 ? PresetName(id) : defaultName;
             // Delete first, so slots empty now do not keep the preset's old items.
-            DeletePreset(n);
-            CopyCurrentTo(n);
+            DeletePreset(id);
+            CopyCurrentTo(id);
             // The name is written after the copy, because DeletePreset removed it.
-            d[PKey(n) + ".name"] = name;
+            d[PKey(id) + ".name"] = name;
         }
         internal static void LoadPreset(object id)
         {
             var d = Data;
             if (d == null || !PresetExists(id)) return;
-            string v;
             for (int i = 0; i < Count; i++)
             {
                 // Every slot and flag is overwritten or removed, so nothing of the previous look
                 // carries over into the preset.
-                if (d.TryGetValue(PSlot(id, i), out v) && !string.IsNullOrEmpty(v)) d[Key(i)] = v;
+                if (d.TryGetValue(PSlot(id, i), out var v) && !string.IsNullOrEmpty(v)) d[Key(i)] = v;
                 else d.Remove(Key(i));
                 if (PresetHidden(id, i)) d[Key(i) + HideSuffix] = "1";
                 else d.Remove(Key(i) + HideSuffix);
             }
-            if (d.TryGetValue(PKey(id) + ".hidebelt", out var v3) && v3 == "1") d[BeltKey] = "1";
+            if (d.TryGetValue(PKey(id) + ".hidebelt", out var belt) && belt == "1") d[BeltKey] = "1";
             else d.Remove(BeltKey);
-            if (d.TryGetValue(PKey(id) + ".ctxhelm", out var v4) && v4 == "1") d[CtxKey] = "1";
+            if (d.TryGetValue(PKey(id) + ".ctxhelm", out var helm) && helm == "1") d[CtxKey] = "1";
             else d.Remove(CtxKey);
             // Off is restored only from presets saved with withOff; SavePreset never stores it.
-            if (d.TryGetValue(PKey(id) + ".off", out var v5) && v5 == "1") d[OffKey] = "1";
+            if (d.TryGetValue(PKey(id) + ".off", out var off) && off == "1") d[OffKey] = "1";
             else d.Remove(OffKey);
             Refresh();
         }

@@ -335,15 +335,15 @@ internal static class Presets {
   //---------------------------------------------------------------- refresh
 
   class Namer : TextReceiver {
-    readonly object m_n;
-    public Namer(object n) { m_n = n; }
-    public string GetText() => Vanity.PresetName(m_n);
+    readonly object m_id;
+    public Namer(object id) { m_id = id; }
+    public string GetText() => Vanity.PresetName(m_id);
 
     public void SetText(string text) {
       // Blank or whitespace-only input keeps the old name; anything else is trimmed before it is
       // stored.
-      if (!string.IsNullOrWhiteSpace(text) && Vanity.PresetExists(m_n))
-        Vanity.SetPresetName(m_n, text.Trim());
+      if (!string.IsNullOrWhiteSpace(text) && Vanity.PresetExists(m_id))
+        Vanity.SetPresetName(m_id, text.Trim());
     }
   }
 
@@ -404,15 +404,13 @@ internal static class Presets {
         // the "hidden" caption.
         bool hidden = has && Vanity.PresetHidden(preset, s);
         Sprite icon = null;
-        string pn;
-        int pq;
-        if (has && Vanity.TryGetPresetItem(preset, s, out pn, out pq)
-            && !Lights.Has(pn)) {
-          var pg = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(pn) : null;
+        if (has && Vanity.TryGetPresetItem(preset, s, out var prefab, out int variant)
+            && !Lights.Has(prefab)) {
+          var pg = ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(prefab) : null;
           var pd = pg ? pg.GetComponent<ItemDrop>() : null;
           var sp = pd ? pd.m_itemData.m_shared.m_icons : null;
           if (sp != null && sp.Length > 0)
-            icon = sp[Mathf.Clamp(pq, 0, sp.Length - 1)];
+            icon = sp[Mathf.Clamp(variant, 0, sp.Length - 1)];
         }
         // hidden items are drawn faded.
         if (e.m_icon) {
