@@ -21,7 +21,7 @@ internal static class Loc
          "name_topic", "hide_belt", "home", "real_gear", "has_light", "ctx_helm"};
 
     // Per language, one value per key above. `{0}` is a filled argument.
-    private static readonly Dictionary<string, string[]> T = new Dictionary<string, string[]>
+    private static readonly Dictionary<string, string[]> Translations = new Dictionary<string, string[]>
     {
     {"English", new[]{"Outfit","Hold: Outfit","Hide","Helmet","Chest","Legs","Cape","Save","Wear","Delete","Sure?","Hidden","Preset {0}","Empty","Outfit name","Hide {0}","Home","Real equipment","Emits light: not usable in outfits","Contextual headgear"}},
     {"Swedish", new[]{"Utstyrsel","Håll: Utstyrsel","Dölj","Hjälm","Bröst","Ben","Mantel","Spara","Ta på","Radera","Säker?","Dold","Förval {0}","Tom","Namn på utstyrsel","Dölj {0}","Hemma","Verklig utrustning","Avger ljus: kan inte användas i utstyrslar","Situationsanpassad hjälm"}},
@@ -75,7 +75,7 @@ internal static class Loc
         if (loc == null) return;
         // A missing or unknown language falls back to English, so there is always a full set of
         // words.
-        if (language == null || !T.TryGetValue(language, out string[] values)) values = T["English"];
+        if (language == null || !Translations.TryGetValue(language, out string[] values)) values = Translations["English"];
         for (int i = 0; i < Keys.Length; i++)
         {
             // Assumes the chosen array is at least as long as Keys, otherwise this throws. The

@@ -623,9 +623,9 @@ internal static class Outfit
   static Toggle BuildToggle(InventoryGui ig, Toggle src, float width, out TMP_Text label,
     Transform parent = null)
   {
-    var src0 = (Image)src.targetGraphic;
-    var src1 = (Image)src.graphic;
-    float box = src0.rectTransform.rect.height;
+    var srcBox = (Image)src.targetGraphic;
+    var srcCheck = (Image)src.graphic;
+    float box = srcBox.rectTransform.rect.height;
     // A box reported under 8 tall is taken as not laid out and given 26; any size is capped at 28.
     if (box < 8f) box = 26f;
     box = Mathf.Min(box, 28f);
@@ -641,18 +641,18 @@ internal static class Outfit
     bRT.pivot = bRT.anchorMax = bRT.anchorMin = new Vector2(0f, 0.5f);
     bRT.sizeDelta = new Vector2(box, box);
     var boxImg = boxGo.GetComponent<Image>();
-    CopyImage(src0, boxImg);
+    CopyImage(srcBox, boxImg);
     var checkGo = new GameObject("Check", typeof(RectTransform), typeof(Image));
     checkGo.transform.SetParent(boxGo.transform, false);
     var cRT = (RectTransform)checkGo.transform;
     cRT.pivot = cRT.anchorMax = cRT.anchorMin = new Vector2(0.5f, 0.5f);
     // The check keeps its size relative to the box from the model, clamped to 0.3 to 1.2 of the
     // box.
-    float scale = src0.rectTransform.rect.height > 1f
-      ? src1.rectTransform.rect.height / src0.rectTransform.rect.height : 0.7f;
+    float scale = srcBox.rectTransform.rect.height > 1f
+      ? srcCheck.rectTransform.rect.height / srcBox.rectTransform.rect.height : 0.7f;
     cRT.sizeDelta = new Vector2(box, box) * Mathf.Clamp(scale, 0.3f, 1.2f);
     var checkImg = checkGo.GetComponent<Image>();
-    CopyImage(src1, checkImg);
+    CopyImage(srcCheck, checkImg);
     var text = UnityEngine.Object.Instantiate(ig.m_containerName.gameObject, go.transform, false);
     StripClone(text);
     var tr = (RectTransform)text.transform;
