@@ -285,7 +285,7 @@ namespace TALTATO.VanityOutfit
         // Presets: saved outfits the menu can switch between. They store slots
         // only, never the real gear or the Shame flag, so switching is always
         // pure presentation and can never lose or dupe anything.
-        private static string PKey(object id) => "taltato.vanity.p" + (id?.ToString() ?? "");
+        private static string PKey(object id) => DataPrefix + "p" + (id?.ToString() ?? "");
         private static string PSlot(object id, int slot) => PKey(id) + "." + ((Slot)slot).ToString();
         internal static bool PresetExists(object id) => Data?.ContainsKey(PKey(id)) ?? false;
         internal static string PresetName(object id) =>
