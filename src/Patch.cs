@@ -39,8 +39,7 @@ internal static class UpdateGamepad_Patch {
         TextInput.IsVisible())
       return false;
     if (ZInput.GetButtonDown("JoyTabLeft")) Outfit.CycleGroups(__instance, -1);
-    else if (ZInput.GetButtonDown("JoyTabRight")) Outfit.CycleGroups(__instance,
-      1);
+    else if (ZInput.GetButtonDown("JoyTabRight")) Outfit.CycleGroups(__instance, 1);
     return false;
   }
 }

@@ -5,11 +5,11 @@ using UnityEngine.UI;
 
 namespace TALTATO.VanityOutfit {
 
+using Selectable = UnityEngine.UI.Selectable;
+
 // A stack of panels, one per preset. Each shows the preset's name (with a
 // house mark on the home preset), a preview of its items drawn with cloned
 // InventoryElement prefabs, and Select/Save/Delete buttons.
-using Selectable = UnityEngine.UI.Selectable;
-
 internal static class Presets {
   // Presets per character, and which of them is the home preset.
   internal const int Count = 5;
@@ -298,8 +298,7 @@ internal static class Presets {
         s_confirmDelete = -1;
         // ask for a name right after saving.
         if (TextInput.instance)
-          TextInput.instance.RequestText(new Namer(preset), Loc.Get("name_topic"),
-            24);
+          TextInput.instance.RequestText(new Namer(preset), Loc.Get("name_topic"), 24);
         break;
 
       case Wear:
